@@ -9,7 +9,6 @@ using Fenlalio.CommonLibrary.BusinessTransactions;
 using Fenlalio.CommonLibrary.Caching;
 using Fenlalio.ReferenceData.Services.Contracts.Core.Generated;
 using AlneDex.Services.Community.Contracts.Categories;
-using AlneDex.Services.Community.Contracts.Categories.Generated;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {

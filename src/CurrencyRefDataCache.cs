@@ -1,7 +1,7 @@
-using Vortal.CommonLibrary.Caching;
-using Vortal.ReferenceData.Entities.Core;
-using Vortal.ReferenceData.Services.Contracts.Core;
-using Vortal.ReferenceData.Services.Implementation.Core;
+using Fenlalio.CommonLibrary.Caching;
+using Fenlalio.ReferenceData.Entities.Core;
+using Fenlalio.ReferenceData.Services.Contracts.Core;
+using Fenlalio.ReferenceData.Services.Implementation.Core;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Xml;
-using Vortal.CommonLibrary.Caching;
-using Vortal.ReferenceData.Entities.Core;
-using Vortal.ReferenceData.Services.Contracts;
-using Vortal.ReferenceData.Services.Contracts.Core;
+using Fenlalio.CommonLibrary.Caching;
+using Fenlalio.ReferenceData.Entities.Core;
+using Fenlalio.ReferenceData.Services.Contracts;
+using Fenlalio.ReferenceData.Services.Contracts.Core;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {

@@ -1,12 +1,12 @@
 using System.Linq;
-using Vortal.CommonLibrary.Caching;
-using Vortal.CommonLibrary.Collections;
-using Vortal.CommonLibrary.SOA;
-using Vortal.ReferenceData.Entities.Core;
-using Vortal.ReferenceData.Services.Contracts;
-using Vortal.ReferenceData.Services.Contracts.Core;
-using Vortal.ReferenceData.Services.Contracts.Core.Generated;
-using Vortal.ReferenceData.Services.Implementation.Core;
+using Fenlalio.CommonLibrary.Caching;
+using Fenlalio.CommonLibrary.Collections;
+using Fenlalio.CommonLibrary.SOA;
+using Fenlalio.ReferenceData.Entities.Core;
+using Fenlalio.ReferenceData.Services.Contracts;
+using Fenlalio.ReferenceData.Services.Contracts.Core;
+using Fenlalio.ReferenceData.Services.Contracts.Core.Generated;
+using Fenlalio.ReferenceData.Services.Implementation.Core;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {

@@ -7,14 +7,10 @@ using System.Configuration;
 using System.Collections.Generic;
 using Fenlalio.CommonLibrary.Caching;
 using Fenlalio.CommonLibrary.Services;
-using AlneDex.CommonBusiness.Services.Contracts.Core;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Common.CommonDataContracts;
 using Fenlalio.CommonLibrary.Entities;
 using Fenlalio.ReferenceData.Entities.Core;
 using Fenlalio.ReferenceData.Services.Contracts;
 using Fenlalio.ReferenceData.Services.Contracts.Core;
-using Fenlalio.ReferenceData.Services.Implementation;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {
