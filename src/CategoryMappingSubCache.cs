@@ -55,7 +55,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         // needs its trailing separator.
                         var folderName = string.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"], "CategoryMapping");
                         var fileName = string.Format("FROM_{0}_{1}_TO_{2}.xml", FromNorm, FromVersion, ToNorm);
-                        string fullPath = string.Format(@"{0}\{1}", folderName, fileName);
+                        string fullPath = Path.Combine(folderName, fileName);
                         // A missing file leaves an empty document and still marks warm-up done, so
                         // every lookup returns null until the cache is rebuilt.
                         if (File.Exists(fullPath))

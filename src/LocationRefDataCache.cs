@@ -399,8 +399,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             var xml = CacheHelper.GetXmlDocForLanguage(internalCache, refDataVersion.Norm, refDataVersion.Version);
 
             var childNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(locationCode) + "]");
-            // A country returns null, since its parent is the root element and has no attributes.
-            if (childNode != null && childNode.ParentNode != null)
+            // A country returns null, since its parent is the root Locations element, not a Location.
+            if (childNode != null && childNode.ParentNode != null && childNode.ParentNode.Name == "Location")
             {
                 return CreateInstanceFromXmlNode(xml, childNode.ParentNode);
             }
