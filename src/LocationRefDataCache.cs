@@ -258,13 +258,13 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         }
 
         /// <summary>
-        /// countryCode is not used: this returns the direct children of every country.
+        /// Returns the direct children of the country whose code is countryCode.
         /// </summary>
         public IEnumerable<LocationRefData> GetByCountry(string countryCode)
         {
             var refDataVersion = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             var xml = CacheHelper.GetXmlDocForLanguage(internalCache, refDataVersion.Norm, refDataVersion.Version);
-            var nodeList = xml.SelectNodes("//Locations/Location[@Level='1']");
+            var nodeList = xml.SelectNodes("//Locations/Location[@Level='1'][@Code=" + ToXPathLiteral(countryCode) + "]");
             var locList = new List<LocationRefData>();
             if (nodeList.Count > 0)
             {

@@ -80,7 +80,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Tests
             var cache = LocationRefDataCache.Instance;
 
             Assert.Equal(new[] { "PT", "es" }, Codes(cache.GetCountries()));
-            Assert.Equal(new[] { "PT-11", "PT-13", "ES-M" }, Codes(cache.GetByCountry("ES")));
+            Assert.Equal(new[] { "PT-11", "PT-13" }, Codes(cache.GetByCountry("PT")));
             Assert.Equal("es", cache.GetByCountryCode(" Es ").Code);
             Assert.Null(cache.GetByCountryCode(" "));
             Assert.Null(cache.GetByCountryCode(null));
