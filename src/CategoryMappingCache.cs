@@ -10,8 +10,8 @@ using AlneDex.Services.Community.Contracts.Categories;
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {
     /// <summary>
-    /// Process-wide singleton keyed by source norm; each entry is a sub-cache holding one mapping
-    /// file.
+    /// Process-wide singleton keyed by source norm, version and target norm; each entry is a
+    /// sub-cache holding one mapping file.
     /// </summary>
     public class CategoryMappingCache : Cache<string, ICache<string, List<CategoryMappingDataContract>>>
     {
@@ -61,7 +61,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         foreach (var versionKvp in categoriesVersions)
                         {
                             var categories = new CategoryMappingSubCache(versionKvp.Value.Norm, versionKvp.Value.Version);
-                            this.Add(versionKvp.Value.Norm, categories);
+                            this.Add(CacheKeyHelper.GetKey(categories.FromNorm, categories.FromVersion, categories.ToNorm), categories);
                         }
                         warmupDone = true;
                     }
@@ -89,34 +89,34 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         }
 
         /// <summary>
-        /// Sub-caches are keyed by norm only, so the first call fixes version and toNorm for that
-        /// norm; later calls with different values reuse it.
+        /// Sub-caches are keyed by norm, version and toNorm, so each mapping file gets its own.
         /// </summary>
         public List<CategoryMappingDataContract> Get(string code, string version, string norm, string toNorm)
         {
             ICache<string, List<CategoryMappingDataContract>> refCache = null;
-            if (!this.ContainsKey(norm))
+            string key = CacheKeyHelper.GetKey(norm, version, toNorm);
+            if (!this.ContainsKey(key))
             {
                 lock (lockObject)
                 {
 
                     // Rechecked under the lock so concurrent callers create and add only one
-                    // sub-cache per norm.
-                    if (!this.ContainsKey(norm))
+                    // sub-cache per mapping file.
+                    if (!this.ContainsKey(key))
                     {
                         refCache = new CategoryMappingSubCache(norm, version, toNorm);
-                        this.Add(norm, refCache);
+                        this.Add(key, refCache);
                     }
                     else
                     {
-                        refCache = this.Get(norm);
+                        refCache = this.Get(key);
                     }
                 }
 
             }
             else
             {
-                refCache = this.Get(norm);
+                refCache = this.Get(key);
             }
             return refCache.Get(code);
         }

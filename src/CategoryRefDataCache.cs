@@ -115,10 +115,14 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         public override void ClearCache()
         {
-            // The flag is reset before the entries are removed; GetAll after this rebuilds the
-            // list on demand instead of eagerly.
-            warmupDone = false;
-            base.ClearCache();
+            // The flag is reset before the entries are removed, under the warm-up's lock so that a
+            // running warm-up finishes first; GetAll after this rebuilds the list on demand
+            // instead of eagerly.
+            lock (lockObject)
+            {
+                warmupDone = false;
+                base.ClearCache();
+            }
         }
 
         public CategoryRefData GetCategory(string key)

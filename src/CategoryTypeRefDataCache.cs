@@ -121,12 +121,13 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         public override void ClearCache()
         {
-            // Clear, reset and reload happen under one lock, so no reader can trigger a second
-            // warm-up in between; the cache is reloaded eagerly, not lazily.
+            // Reset, clear and reload happen under one lock, so no reader can trigger a second
+            // warm-up in between; the flag is reset first, so a reader waits for the reload
+            // instead of taking the emptied entries. The cache is reloaded eagerly, not lazily.
             lock (lockObject)
             {
-                base.ClearCache();
                 warmupDone = false;
+                base.ClearCache();
                 WarmUp();
             }
 

@@ -24,7 +24,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         internal new const string ReferenceDataName = "CategoryRefData";
         private readonly object lockObject = new object();
         public string defaultVersion = "1";
-        private readonly Dictionary<string, XmlDocument> internalCache = new Dictionary<string, XmlDocument>();
+        private Dictionary<string, XmlDocument> internalCache = new Dictionary<string, XmlDocument>();
         private bool warmupDone;
 
         public ChildCategoryRefDataCache(string norm)
@@ -122,7 +122,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         {
             // A node without attributes, such as whitespace or a text node among ChildNodes, gives
             // null. Callers that build lists add that null as it is.
-            if (node.Attributes.Count > 0)
+            if (node.Attributes != null && node.Attributes.Count > 0)
             {
                 var obj = new CategoryRefData();
                 // Code, Desc, Not4Int and Not4MainCat must be present; GetNamedItem returns null
@@ -171,6 +171,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         // wildcard already filters.
                         var fileNameWildCard = string.Format("{0}_*_*.xml", Norm);
                         var filePaths = Directory.EnumerateFiles(sFilePath, fileNameWildCard);
+                        // Loaded apart and then swapped in, so lookups meanwhile read the old set.
+                        var loaded = new Dictionary<string, XmlDocument>();
                         foreach (var fileName in filePaths)
                         {
                             // A file that cannot be read or parsed is skipped, and its version and
@@ -207,9 +209,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                                     var key = string.Format("{0}_{1}_{2}", Norm, dataVersion, language);
                                     // When two files map to the same key, the first one enumerated
                                     // wins; Directory.EnumerateFiles gives no set order.
-                                    if (!internalCache.ContainsKey(key))
+                                    if (!loaded.ContainsKey(key))
                                     {
-                                        internalCache.Add(key, doc);
+                                        loaded.Add(key, doc);
                                     }
                                 }
                             }
@@ -220,6 +222,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
                         // This is set even when no files were found, so a missing folder's
                         // contents are not searched for again until ClearCache.
+                        internalCache = loaded;
                         warmupDone = true;
                     }
                 }

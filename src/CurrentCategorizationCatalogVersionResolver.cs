@@ -37,15 +37,13 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                 var getCategoryCatalogVersionRequestMessage = new CommonBusiness.Services.Contracts.Categories.GetCurrentCategorizationCatalogRequestMessage(context) { MetaModelUniqueName = metaModelUniqueName};
                 var response = categoriesService.GetCurrentCategorizationCatalog(getCategoryCatalogVersionRequestMessage);
 
-                if(response != null && response.QueryResult != null)
+                if(response != null && response.QueryResult != null && response.QueryResult.CatalogVersion.HasValue)
                 {
-                    // A query result with no CatalogVersion value throws here rather than falling
-                    // through to the cache.
                     return response.QueryResult.CatalogVersion.Value;
                 }
             }
 
-            // Fallback used only when the service returns no result; matches the CategoryRefData
+            // Fallback used only when the service returns no version; matches the CategoryRefData
             // entry whose norm equals the name.
             ReferenceDataVersionDataContract version = ReferenceDataCurrentVersionNormCache.Instance.GetAll().Where(o => o.Key.StartsWith("CategoryRefData")).ToList().Find(o => o.Value != null && o.Value.Norm == metaModelUniqueName).Value;
 

@@ -93,6 +93,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         string directoryPath = string.Format("{0}{1}",
                             ConfigurationManager.AppSettings["CacheFolder"], ReferenceDataName);
 
+                        // Loaded apart and then swapped in, so a failed load leaves no partial
+                        // set behind and lookups meanwhile read the old one.
+                        var loaded = new Dictionary<string, XmlDocument>();
                         foreach (string xmlFilePath in Directory.EnumerateFiles(directoryPath))
                         {
                             XmlDocument xml = new XmlDocument();
@@ -115,8 +118,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                                 xml.SelectSingleNode("IndustrialClassifications").Attributes["Version"].Value,
                                 xml.SelectSingleNode("IndustrialClassifications").Attributes["Lang"].Value);
 
-                            internalCache.Add(key, xml);
+                            loaded.Add(key, xml);
                         }
+                        internalCache = loaded;
                         // Set only after every file has loaded. If any file fails, the flag stays
                         // false and the next Get tries the whole load again.
                         warmupDone = true;
@@ -135,7 +139,6 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                 // The flag is reset inside the lock before WarmUp, so the reload actually runs and
                 // no reader sees a half-cleared state between steps.
                 base.ClearCache();
-                internalCache.Clear();
                 warmupDone = false;
                 WarmUp();
             }
@@ -213,10 +216,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             {
                 IndustrialClassificationRefData entity = new IndustrialClassificationRefData();
                 entity.Code = node.Attributes.GetNamedItem("Code").InnerText;
-                // Version and norm come from the document's first child, so the root element has
-                // to be the first node, with no declaration or comment before it.
-                entity.Version = xml.FirstChild.Attributes.GetNamedItem("Version").InnerText;
-                entity.Norm = xml.FirstChild.Attributes.GetNamedItem("Norm").InnerText;
+                // Version and norm come from the document's root element, after any declaration.
+                entity.Version = xml.DocumentElement.Attributes.GetNamedItem("Version").InnerText;
+                entity.Norm = xml.DocumentElement.Attributes.GetNamedItem("Norm").InnerText;
                 entity.Description = node.Attributes.GetNamedItem("Desc").InnerText;
 
                 entity.DivisionCode = node.Attributes.GetNamedItem("DivisionCode").InnerText;

@@ -78,6 +78,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         // The folder name is appended directly, so the CacheFolder setting must
                         // end with a path separator.
                         var cacheDirectory = String.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"], ReferenceDataName);
+                        // Loaded apart and then swapped in, so a failed load leaves no partial set
+                        // behind and lookups meanwhile read the old one.
+                        var loaded = new Dictionary<string, XmlDocument>();
 
                         foreach (var loc in Directory.EnumerateFiles(cacheDirectory))
                         {
@@ -99,8 +102,9 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                                 xml.SelectSingleNode("Locations").Attributes["Norm"].Value,
                                 xml.SelectSingleNode("Locations").Attributes["Version"].Value,
                                 xml.SelectSingleNode("Locations").Attributes["Lang"].Value);
-                            internalCache.Add(key, xml);
+                            loaded.Add(key, xml);
                         }
+                        internalCache = loaded;
                         // Set only after every file loads, so a failed load leaves the flag false
                         // and the next call retries.
                         warmupDone = true;
@@ -114,7 +118,6 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             lock (lockObject)
             {
                 base.ClearCache();
-                internalCache.Clear();
                 // The flag is reset before WarmUp so the files are read again rather than skipped.
                 warmupDone = false;
                 WarmUp();
@@ -201,15 +204,15 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         {
             // Nodes without attributes, such as text or whitespace children, yield null, which
             // callers that walk ChildNodes add to their lists as is.
-            if (node.Attributes.Count > 0)
+            if (node.Attributes != null && node.Attributes.Count > 0)
             {
                 var data = new LocationRefData();
 
                 data.Code = node.Attributes.GetNamedItem("Code").InnerText;
                 // Version and Norm come from the document root, not the node, so every item in one
                 // file shares them.
-                data.Version = xml.FirstChild.Attributes.GetNamedItem("Version").InnerText;
-                data.Norm = xml.FirstChild.Attributes.GetNamedItem("Norm").InnerText;
+                data.Version = xml.DocumentElement.Attributes.GetNamedItem("Version").InnerText;
+                data.Norm = xml.DocumentElement.Attributes.GetNamedItem("Norm").InnerText;
                 data.Description = node.Attributes.GetNamedItem("Desc").InnerText;
                 // Throws if Level is missing or not an integer, so every Location element must
                 // carry it.

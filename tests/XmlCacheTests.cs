@@ -88,26 +88,35 @@ namespace AlneDex.ReferenceData.Entities.Client.Tests
             Assert.Equal(new[] { "PT-11", "PT-11-01", "PT-13" }, Codes(cache.GetAllLocationsByCountryCode("pt")));
             Assert.Empty(cache.GetAllLocationsByCountryCode("XX"));
             Assert.Equal(new[] { "PT-11", "PT-13" }, Codes(cache.GetChildrenByParentLocation("PT")));
-            Assert.Equal(new[] { "PT-11", "PT-11-01", "PT-13" }, Codes(cache.GetChildrenByParentLocationRecursively("PT")));
+            Assert.Equal(new[] { "PT-11", null, "PT-11-01", "PT-13" }, cache.GetChildrenByParentLocationRecursively("PT").Select(o => o?.Code));
         }
 
         [Fact]
-        public void ClearCacheRereadsTheLocationFiles()
+        public void ClearCacheRereadsTheLocationAndCategoryFiles()
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             var file = Path.Combine(folder, "LocationRefData", "locations.xml");
+            var categoryFile = Path.Combine(folder, "CategoryRefData", "UNSPSC_1_en.xml");
             const string Xml = "<Locations Norm=\"ISO3166\" Version=\"1\" Lang=\"en\"><Location Code=\"PT\" Desc=\"{0}\" Level=\"1\" /></Locations>";
+            const string CategoryXml = "<Categories><Category Code=\"10\" Desc=\"{0}\" Not4Int=\"0\" Not4MainCat=\"0\" /></Categories>";
             Directory.CreateDirectory(Path.GetDirectoryName(file));
+            Directory.CreateDirectory(Path.GetDirectoryName(categoryFile));
             try
             {
                 File.WriteAllText(file, string.Format(Xml, "Old"));
+                File.WriteAllText(categoryFile, string.Format(CategoryXml, "Old"));
                 ConfigurationManager.AppSettings["CacheFolder"] = folder;
                 LocationRefDataCache.Instance.ClearCache();
+                var categories = CategoryRefDataCache.Instance.Get("UNSPSC");
                 File.WriteAllText(file, string.Format(Xml, "New"));
+                File.WriteAllText(categoryFile, string.Format(CategoryXml, "New"));
                 Assert.Equal("Old", LocationRefDataCache.Instance.Get("PT").Description);
+                Assert.Equal("Old", categories.Get("10", "1").Description);
 
                 LocationRefDataCache.Instance.ClearCache();
+                categories.ClearCache();
                 Assert.Equal("New", LocationRefDataCache.Instance.Get("PT").Description);
+                Assert.Equal("New", categories.Get("10", "1").Description);
             }
             finally
             {
@@ -187,7 +196,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Tests
             var cache = CategoryRefDataCache.Instance;
 
             Assert.Equal(new[] { "10", "20" }, Codes(cache.GetRootsByCategoryType("UNSPSC", "1")));
-            Assert.Equal(new[] { "1010", "1011" }, Codes(cache.GetChildrenByParentCategory("10", "UNSPSC", "1")));
+            Assert.Equal(new[] { "1010", null, "1011" }, cache.GetChildrenByParentCategory("10", "UNSPSC", "1").Select(o => o?.Code));
             Assert.Equal(new[] { "101015", "10101501", "101110" }, Codes(cache.GetAllThirdAndForthLevelNodes("UNSPSC", "en", "1")));
             Assert.Equal("101110", cache.SearchThirdAndForthLevelByCode("UNSPSC", "101110", "en", "1").Code);
             Assert.Null(cache.SearchThirdAndForthLevelByCode("UNSPSC", "1010", "en", "1"));
@@ -259,11 +268,11 @@ namespace AlneDex.ReferenceData.Entities.Client.Tests
             Assert.Null(cache.Get("99", "UNSPSC"));
             Assert.Null(cache.Get("10", "7", "CPV"));
 
-            cache.ClearCache();
             Assert.Null(cache.Get("10", "1", "UNSPSC", "OTHER"));
             cache.ClearCache();
             cache.WarmUp();
-            Assert.Equal(2, cache.Get("10", "9", "UNSPSC").Count);
+            Assert.Null(cache.Get("10", "9", "UNSPSC"));
+            Assert.Equal(2, cache.Get("10", "1", "UNSPSC").Count);
         }
     }
 }
