@@ -9,7 +9,6 @@ using Fenlalio.CommonLibrary.Entities;
 using Fenlalio.ReferenceData.Entities.Core;
 using Fenlalio.ReferenceData.Services.Contracts;
 using Fenlalio.ReferenceData.Services.Contracts.Core;
-using Fenlalio.ReferenceData.Services.Contracts.Core.Generated;
 
 namespace AlneDex.ReferenceData.Entities.Client.Helpers
 {
@@ -69,12 +68,12 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             }
 
             // Plain keys must be a norm already known to the current version cache under a
-            // CategoryRefData entry; an unknown norm leaves item null and the cast dereference
-            // below throws.
+            // CategoryRefData entry; an unknown norm leaves item null and the dereference below
+            // throws.
             List<KeyValuePair<string, ReferenceDataVersionDataContract>> list = ReferenceDataCurrentVersionNormCache.Instance.GetAll().Where(o => o.Key.StartsWith(ReferenceDataName)).ToList();
-            var item = list.Find(o => ((ReferenceDataVersionDataContractGenerated)o.Value).Norm == key).Value;
+            var item = list.Find(o => o.Value.Norm == key).Value;
 
-            return new ChildCategoryRefDataCache(((ReferenceDataVersionDataContractGenerated)item).Norm);
+            return new ChildCategoryRefDataCache(item.Norm);
         }
 
         public override ConcurrentDictionary<string, ChildCategoryRefDataCache> GetAll()
@@ -100,10 +99,10 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         List<KeyValuePair<string, ReferenceDataVersionDataContract>> list = ReferenceDataCurrentVersionNormCache.Instance.GetAll().Where(o => o.Key.StartsWith(ReferenceDataName)).ToList();
                         foreach (KeyValuePair<string, ReferenceDataVersionDataContract> pair in list)
                         {
-                            ChildCategoryRefDataCache value = new ChildCategoryRefDataCache(((ReferenceDataVersionDataContractGenerated)pair.Value).Norm);
+                            ChildCategoryRefDataCache value = new ChildCategoryRefDataCache(pair.Value.Norm);
                             // Each child cache is keyed by its own norm, matching the key
                             // AddInternal resolves for a plain key.
-                            Add(((ReferenceDataVersionDataContractGenerated)pair.Value).Norm, value);
+                            Add(pair.Value.Norm, value);
                         }
                         // Set last, so a failure while loading leaves the flag false and a later
                         // call retries.
