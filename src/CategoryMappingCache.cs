@@ -60,8 +60,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         var categoriesVersions = ReferenceDataCurrentVersionNormCache.Instance.GetAll().Where(o => o.Key.StartsWith("CategoryRefData")).ToList();
                         foreach (var versionKvp in categoriesVersions)
                         {
-                            var categories = new CategoryMappingSubCache(versionKvp.Value.Norm, versionKvp.Value.Version);
-                            this.Add(CacheKeyHelper.GetKey(categories.FromNorm, categories.FromVersion, categories.ToNorm), categories);
+                            var subCache = new CategoryMappingSubCache(versionKvp.Value.Norm, versionKvp.Value.Version);
+                            this.Add(CacheKeyHelper.GetKey(subCache.FromNorm, subCache.FromVersion, subCache.ToNorm), subCache);
                         }
                         warmupDone = true;
                     }
@@ -79,8 +79,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
         public List<CategoryMappingDataContract> Get(string code, string norm)
         {
             // The current version for a norm is looked up under "CategoryRefData" + norm.
-            ReferenceDataVersionDataContract mapping = ReferenceDataCurrentVersionNormCache.Instance.Get("CategoryRefData" + norm);
-            return Get(code, mapping.Version, mapping.Norm);
+            ReferenceDataVersionDataContract versionInfo = ReferenceDataCurrentVersionNormCache.Instance.Get("CategoryRefData" + norm);
+            return Get(code, versionInfo.Version, versionInfo.Norm);
         }
 
         public List<CategoryMappingDataContract> Get(string code, string version, string norm)

@@ -62,8 +62,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             // from the key alone without consulting the version cache.
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                string refDataName, languageCode, norm;
-                CacheKeyHelper.GetKeyPart(key, out refDataName, out languageCode, out norm);
+                string code, version, norm;
+                CacheKeyHelper.GetKeyPart(key, out code, out version, out norm);
                 return new ChildCategoryRefDataCache(norm);
             }
 
@@ -143,8 +143,8 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         public CategoryRefData Get(string code, string version, string norm) 
         {
-            ChildCategoryRefDataCache conversionActionStep1 = Get(norm);
-            return conversionActionStep1.Get(code, version);
+            ChildCategoryRefDataCache cache = Get(norm);
+            return cache.Get(code, version);
         }
 
         #region Category Search

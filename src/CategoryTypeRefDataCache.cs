@@ -67,19 +67,19 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         protected override CategoryTypeRefData AddInternal(string key)
         {
-            var keytemp = key;
+            var code = key;
             // For composed keys the first part is the type code; the other parts are read and
             // ignored, so every language variant loads the same type.
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                string languageCode, refDataKey;
-                CacheKeyHelper.GetKeyPart(key, out keytemp, out languageCode, out refDataKey);
+                string version, norm;
+                CacheKeyHelper.GetKeyPart(key, out code, out version, out norm);
             }
 
             using (CoreServiceClient coreService = new CoreServiceClient())
             {
                 CategoryTypeRefDataGetByIdRequestMessage request = new CategoryTypeRefDataGetByIdRequestMessage(Helpers.CacheHelper.GetTransactionContext());
-                request.Code = keytemp;
+                request.Code = code;
                 CategoryTypeRefDataGetByIdResponseMessage response = coreService.CategoryTypeRefDataGetById(request);
 
                 return CoreServiceAdapter.Transform(response.QueryResult);

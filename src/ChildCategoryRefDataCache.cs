@@ -65,14 +65,14 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         public CategoryRefData Get(string key, string catalogVersion)
         {
-            var cachedKey = key;
+            var code = key;
             string parsedKeyCatVersion;
             string parsedKeyNorm;
             // A composed key carries its own catalog version, and that version overrides the
             // argument; the norm part of the key is ignored.
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                CacheKeyHelper.GetKeyPart(key, out cachedKey, out parsedKeyCatVersion, out parsedKeyNorm);
+                CacheKeyHelper.GetKeyPart(key, out code, out parsedKeyCatVersion, out parsedKeyNorm);
                 if (!string.IsNullOrEmpty(parsedKeyCatVersion))
                 {
                     catalogVersion = parsedKeyCatVersion;
@@ -82,7 +82,7 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             if (doc == null)
                 return null;
 
-            var node = doc.SelectSingleNode("//Category[@Code=" + ToXPathLiteral(cachedKey) + "]");
+            var node = doc.SelectSingleNode("//Category[@Code=" + ToXPathLiteral(code) + "]");
             if (node != null)
             {
                 return CreateInstanceFromXmlNode(node, catalogVersion);
@@ -165,12 +165,12 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                     {
                         // CacheFolder is joined to the folder name without a separator, so the
                         // setting must end with one.
-                        var sFilePath = string.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"], ReferenceDataName);
+                        var directoryPath = string.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"], ReferenceDataName);
                         // File names follow Norm_version_language.xml. The first
                         // underscore-separated part is not checked against Norm, which the
                         // wildcard already filters.
                         var fileNameWildCard = string.Format("{0}_*_*.xml", Norm);
-                        var filePaths = Directory.EnumerateFiles(sFilePath, fileNameWildCard);
+                        var filePaths = Directory.EnumerateFiles(directoryPath, fileNameWildCard);
                         // Loaded apart and then swapped in, so lookups meanwhile read the old set.
                         var loaded = new Dictionary<string, XmlDocument>();
                         foreach (var fileName in filePaths)

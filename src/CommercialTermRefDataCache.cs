@@ -48,20 +48,20 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
 
         protected override CommercialTermRefData AddInternal(string key)
         {
-            string cachedKey;
-            string cachedVersion;
-            string cachedNorm;
-            CacheKeyHelper.GetKeyPart(key, out cachedKey, out cachedVersion, out cachedNorm);
+            string code;
+            string version;
+            string norm;
+            CacheKeyHelper.GetKeyPart(key, out code, out version, out norm);
             using (CoreServiceClient client = new CoreServiceClient())
             {
-                var listMessage = new CommercialTermRefDataGetByIdRequestMessage(CacheHelper.GetTransactionContext())
+                var request = new CommercialTermRefDataGetByIdRequestMessage(CacheHelper.GetTransactionContext())
                 {
-                    Code = cachedKey,
-                    Version = cachedVersion,
-                    Norm = cachedNorm,
+                    Code = code,
+                    Version = version,
+                    Norm = norm,
                 };
 
-                CommercialTermRefDataGetByIdResponseMessage responseMessage = client.CommercialTermRefDataGetById(listMessage);
+                CommercialTermRefDataGetByIdResponseMessage responseMessage = client.CommercialTermRefDataGetById(request);
                 // This is reached only for keys not already loaded, and makes one service call per
                 // missing key.
                 return CoreServiceAdapter.Transform(responseMessage.QueryResult);

@@ -82,10 +82,10 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
                         // behind and lookups meanwhile read the old one.
                         var loaded = new Dictionary<string, XmlDocument>();
 
-                        foreach (var loc in Directory.EnumerateFiles(cacheDirectory))
+                        foreach (var xmlFilePath in Directory.EnumerateFiles(cacheDirectory))
                         {
                             XmlDocument xml = new XmlDocument();
-                            using (XmlTextReader reader = new XmlTextReader(loc))
+                            using (XmlTextReader reader = new XmlTextReader(xmlFilePath))
                             {
                                 // With namespaces off, the plain element names used in the XPath
                                 // queries below match without a namespace manager.
@@ -343,12 +343,12 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             var refDataVersion = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             var xml = CacheHelper.GetXmlDocForLanguage(internalCache, refDataVersion.Norm, refDataVersion.Version);
 
-            var childNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(parentCode) + "]");
+            var parentNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(parentCode) + "]");
             var list = new List<LocationRefData>();
             // Only direct children are returned; an unknown code gives an empty list.
-            if (childNode != null && childNode.ChildNodes != null)
+            if (parentNode != null && parentNode.ChildNodes != null)
             {
-                foreach (XmlNode node in childNode.ChildNodes)
+                foreach (XmlNode node in parentNode.ChildNodes)
                 {
                     list.Add(CreateInstanceFromXmlNode(xml, node));
                 }
@@ -364,11 +364,11 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             var refDataVersion = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             var xml = CacheHelper.GetXmlDocForLanguage(internalCache, refDataVersion.Norm, refDataVersion.Version);
 
-            var childNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(parentCode) + "]");
+            var parentNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(parentCode) + "]");
             var list = new List<LocationRefData>();
-            if (childNode != null && childNode.ChildNodes != null)
+            if (parentNode != null && parentNode.ChildNodes != null)
             {
-                list.AddRange(GetChildrenByParentLocationRecursively(xml, childNode.ChildNodes));
+                list.AddRange(GetChildrenByParentLocationRecursively(xml, parentNode.ChildNodes));
             }
             return list;
         }
