@@ -386,15 +386,15 @@ namespace AlneDex.ReferenceData.Entities.Client.Helpers
             // XPath 1.0.
             if (selectionRule == CategorizationRulesDataContract.PriceList)
             {
-                retVal = xPath = xPath + "[@Not4PriceList != '1' and @Not4PriceList != 'true']";
+                retVal = xPath + "[@Not4PriceList != '1' and @Not4PriceList != 'true']";
             }
             else if (selectionRule == CategorizationRulesDataContract.MainCategory)
             {
-                retVal = xPath = xPath + "[@Not4MainCat != '1' and @Not4MainCat != 'true']";
+                retVal = xPath + "[@Not4MainCat != '1' and @Not4MainCat != 'true']";
             }
             else if (selectionRule == CategorizationRulesDataContract.Interests)
             {
-                retVal = xPath = xPath + "[@Not4Int != '1' and @Not4Int != 'true']";
+                retVal = xPath + "[@Not4Int != '1' and @Not4Int != 'true']";
             }
             else
             {
