@@ -11,10 +11,6 @@ namespace Fenlalio.CommonLibrary.Collections
 {
     public class CustomList<T> : List<T>
     {
-        public CustomList()
-        {
-        }
-
         public CustomList(IEnumerable<T> items) : base(items)
         {
         }
@@ -72,12 +68,12 @@ namespace Fenlalio.CommonLibrary.SOA
 
     public abstract class RequestMessage
     {
+        private readonly IRequestCaller caller;
+
         protected RequestMessage(IRequestCaller caller)
         {
-            Caller = caller;
+            this.caller = caller;
         }
-
-        public IRequestCaller Caller { get; private set; }
     }
 
     public abstract class ResponseMessage<T>
